@@ -1,0 +1,12 @@
+//prints the html of the page at the url given, or exits with 1 when it does not load
+var page = require ('webpage').create ();
+var url = require ('system').args[1];
+
+page.open (url, function (status) {
+	if (status !== 'success') {
+		phantom.exit (1);
+		return;
+	}
+	console.log (page.content);
+	phantom.exit (0);
+});
