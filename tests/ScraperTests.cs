@@ -40,8 +40,7 @@ namespace TwitterListScraper.Tests
 
 		public void Dispose ()
 		{
-			_user.CompleteAdding ();
-			_program?.Wait ();
+			End ();
 			_twitter.Kill ();
 			File.Delete (_file);
 		}
@@ -82,7 +81,7 @@ namespace TwitterListScraper.Tests
 		void End ()
 		{
 			_user.CompleteAdding ();
-			_program.Wait ();
+			_program?.Wait ();
 		}
 
 		[Fact]
