@@ -48,9 +48,11 @@ namespace TwitterListScraper
 			}
 			process.StartInfo = si;
 			process.Start ();
+			var errors = process.StandardError.ReadToEndAsync ();
 			var html = process.StandardOutput.ReadToEnd ();
-			var errors = process.StandardError.ReadToEnd ();
 			process.WaitForExit ();
+			if (process.ExitCode != 0)
+				throw new Exception (errors.Result);
 			return html;
 		}
 	}

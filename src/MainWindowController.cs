@@ -317,6 +317,7 @@ namespace TwitterListScraper
 				}
 			}
 			catch (Exception ex) {
+				Alert ("Error: " + ex.Message);
 			}
 		}
 		#endregion

@@ -99,6 +99,7 @@ namespace TwitterListScraper.Tests
 				"UrlList " + Work, "ScrapeButton", _file);
 			WaitFor ("Done!");
 			Assert.Contains ("Scraping 3 of 4", Screen ());
+			Assert.Contains ("Error: Could not load https://twitter.com/zed/lists/none/members", Screen ());
 			Assert.Equal (new[] { "https://twitter.com/bob,bob", "https://twitter.com/carol,carol", "https://twitter.com/erin,erin",
 				"https://twitter.com/frank,frank", "https://twitter.com/grace,grace" }, File.ReadAllLines (_file));
 		}
@@ -126,6 +127,18 @@ namespace TwitterListScraper.Tests
 			_user.Add ("ScrapeButton");
 			End ();
 			Assert.Equal (2, Regex.Matches (Screen (), "Save as").Count);
+		}
+
+		[Fact]
+		public void GrabReadsThePageOfAHelperThatWritesManyWarnings ()
+		{
+			var helper = Path.GetTempPath () + Guid.NewGuid ();
+			File.WriteAllText (helper, "#!/bin/sh\nhead -c 200000 /dev/zero >&2\necho page\n");
+			Process.Start ("chmod", "+x " + helper).WaitForExit ();
+			var grab = Task.Run (() => new Grabby (helper).Grab (Friends));
+			Assert.True (grab.Wait (10000));
+			File.Delete (helper);
+			Assert.Equal ("page\n", grab.Result);
 		}
 
 		[Fact]
