@@ -228,8 +228,7 @@ namespace TwitterListScraper
 					continue;
 				if (!(view is NSProgressIndicator))
 					continue;
-				var processIndicator = view as NSProgressIndicator;
-				this._processIndicator = processIndicator;
+				this._processIndicator = view as NSProgressIndicator;
 				this._processIndicator.Hidden = true;
 				this._processIndicatorItem = item;
 			}
@@ -271,8 +270,7 @@ namespace TwitterListScraper
 		public static string MakeFileSafe (string fileName)
 		{
 			var directory = Path.GetDirectoryName (fileName);
-			var original = Path.GetFileNameWithoutExtension (fileName);
-			var fileNamePart = original;
+			var fileNamePart = Path.GetFileNameWithoutExtension (fileName);
 			fileNamePart = fileNamePart.Replace ("https://", string.Empty)
 				.Replace ("http://", string.Empty)
 				.Replace ("/", "_")
